@@ -2,7 +2,6 @@ using mdthandler;
 using mdthandler.dto;
 using mdthandler.dto.commands;
 using MdtPumpStub;
-using System;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -67,7 +66,7 @@ namespace PumpControl.Tests
             var pump = await ReadPump();
             var force = pump.Settings.AnalogSensorConfig[2];
             pump.GetSensorValue("PRESSURE", out var raw);
-            force.SigMinOffset = Math.Round(raw - (int)force.SigMin, 3);
+            force.SigMinOffset = raw - force.SigMin;
             Assert.Equal(force.ValMin, force.CalculateValue(raw));
             pump.SaveSettingsToFile();
 
@@ -81,7 +80,7 @@ namespace PumpControl.Tests
             var mpc = new MultiPumpControl(new string[0]);
             Assert.Equal(Path.Combine(mpc.GetDefaultSettingsFolder(), "default.json"), mpc.GetSettingsFilepath());
 
-            var arguments = new[] { "SETTINGS:" + Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString(), "line1.json") };
+            var arguments = new[] { "SETTINGS:" + Path.Combine(Path.GetTempPath(), Path.GetRandomFileName(), "line1.json") };
             mpc = new MultiPumpControl(arguments);
             Assert.Empty(mpc.Pumps);
             mpc.Settings.UIPassword = "secret";
