@@ -43,8 +43,9 @@ namespace MdtPumpStub
             switch ((string)command["command"])
             {
                 case nameof(SetOutputValue):
-                    var sample = samples.Find(s => s.Sensor == Data<SetOutputValue>().Name);
-                    if (sample != null) sample.Raw = Data<SetOutputValue>().Value;
+                    var output = Data<SetOutputValue>();
+                    var sample = samples.Find(s => s.Sensor == output.Name);
+                    if (sample != null) sample.Raw = output.Value;
                     return sample != null;
                 case nameof(SetAlarmConstraint):
                     return Replace(settings.AlarmConstraints, Data<SetAlarmConstraint>().AlarmConstraint, a => a.Name);
