@@ -14,7 +14,9 @@ namespace PumpControl_UI
             Helper.UIPassword = mpc.Settings.UIPassword;
             new DispatcherTimer(TimeSpan.FromMilliseconds(300), DispatcherPriority.Background, async (s, args) =>
             {
+                ((DispatcherTimer)s).Stop();
                 foreach (var pump in mpc.Pumps) await pump.ReadSamples();
+                ((DispatcherTimer)s).Start();
             }, Dispatcher);
             new MainWindow(mpc).Show();
         }

@@ -18,7 +18,7 @@ namespace PumpControl
             var dialog = new Window { Owner = owner, Title = TryFindTranslation("EnterPassword"), Content = passwordBox, SizeToContent = SizeToContent.WidthAndHeight, WindowStartupLocation = WindowStartupLocation.CenterOwner };
             passwordBox.KeyDown += (sender, e) => { if (e.Key == Key.Enter) dialog.DialogResult = true; };
             dialog.Loaded += (sender, e) => passwordBox.Focus();
-            uiUnlocked = dialog.ShowDialog() == true && passwordBox.Password == UIPassword;
+            uiUnlocked = dialog.ShowDialog() == true && passwordBox.Password == (UIPassword ?? "");
             return uiUnlocked;
         }
 

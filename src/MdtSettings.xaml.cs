@@ -50,6 +50,7 @@ namespace PumpControl_UI.Views
 
         private async void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
+            timer.Stop();
             if (lubeRelayIsSet) await pump?.HttpClient.PutCommandAsync(new MdtCommand<SetOutputValue>(new("LUBE_RELAY", 0)));
         }
 
@@ -199,6 +200,7 @@ namespace PumpControl_UI.Views
 
         private void BtnSetSensorZero_Click(object sender, RoutedEventArgs e)
         {
+            if (CBSensorConfig.SelectedItem is not SensorConfigExtended && !Helper.CheckUIPassword(Window.GetWindow(this))) return;
             if (CBSensorConfig.SelectedItem == null) return;
             var config = CBSensorConfig.SelectedItem as SensorConfig;
             if (GetValues(out var raw, out var calculated))
