@@ -34,7 +34,7 @@ namespace PumpControl_UI.Views
             {
                 mpc.AlternativeSettingsFilepath = Path.Combine(mpc.GetDefaultSettingsFolder(), filename + ".json");
                 var arguments = $"\"SETTINGS:{mpc.AlternativeSettingsFilepath}\"";
-                if (CreateShortcutOnDesktop2(filename, arguments))
+                if (CreateShortcutOnDesktop(filename, arguments))
                 {
                     Helper.SaveSettings(mpc);
                     Close();
@@ -42,7 +42,7 @@ namespace PumpControl_UI.Views
             }
         }
 
-        private bool CreateShortcutOnDesktop2(string name, string arguments)
+        private bool CreateShortcutOnDesktop(string name, string arguments)
         {
 
             try
