@@ -93,9 +93,8 @@ namespace PumpControl_UI.Views
         {
             raw = 0;
             calculated = 0;
-            if (CBSensorConfig.SelectedItem is SensorConfigExtended sensorConfigExtended)
+            if (CBSensorConfig.SelectedItem is SensorConfigExtended extended)
             {
-                var extended = CBSensorConfig.SelectedItem as SensorConfigExtended;
                 if (pump.GetSensorValue(extended.SourceChannel, out var result))
                 {
                     raw = result;
@@ -133,10 +132,9 @@ namespace PumpControl_UI.Views
             if (!Helper.CheckUIPassword(Window.GetWindow(this))) return;
 
             Button btn = sender as Button;
-            if (btn != null && btn.DataContext is AlarmConstraint constraint)
+            if (btn != null && btn.DataContext is AlarmConstraint alarmConstraint)
             {
                 ApplyTab();
-                var alarmConstraint = constraint;              
                 var r1 = await pump?.HttpClient.PutCommandAsync(new MdtCommand<SetAlarmConstraint>(new SetAlarmConstraint(alarmConstraint)));
                 ShowResultMessage(r1.Item1);
             }
@@ -262,16 +260,14 @@ namespace PumpControl_UI.Views
 
         private async void BtnLubeRelayOn_Click(object sender, RoutedEventArgs e)
         {
-            const int value = 1;
-            var r1 = await pump?.HttpClient.PutCommandAsync(new MdtCommand<SetOutputValue>(new("LUBE_RELAY", value)));
+            var r1 = await pump?.HttpClient.PutCommandAsync(new MdtCommand<SetOutputValue>(new("LUBE_RELAY", 1)));
             ShowResultMessage(r1.Item1);
             if (r1.Item1) lubeRelayIsSet = true;
         }
 
         private async void BtnLubeRelayOff_Click(object sender, RoutedEventArgs e)
         {
-            const int value = 0;
-            var r1 = await pump?.HttpClient.PutCommandAsync(new MdtCommand<SetOutputValue>(new("LUBE_RELAY", value)));
+            var r1 = await pump?.HttpClient.PutCommandAsync(new MdtCommand<SetOutputValue>(new("LUBE_RELAY", 0)));
             ShowResultMessage(r1.Item1);
             if (r1.Item1) lubeRelayIsSet = false;
         }
