@@ -105,10 +105,10 @@ namespace PumpControl_UI.Views
             else
             {
                 var sensorConfig = CBSensorConfig.SelectedItem as SensorConfig;
-                if (pump.GetSensorValues(sensorConfig.IpcId, out var result, out var result2))
+                if (pump.GetSensorValues(sensorConfig.IpcId, out var rawResult, out var calculatedResult))
                 {
-                    raw = result;
-                    calculated = result2;
+                    raw = rawResult;
+                    calculated = calculatedResult;
                     return true;
                 }
             }
